@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+public class NoSplineCombine : MonoBehaviour
+{
+    #region Public Vars
+    public NoSpline[] mSplines;
+    #endregion //Public Vars
+}
