@@ -3,6 +3,8 @@ using UnityEngine;
 public class NoNetworkClient : MonoBehaviour
 {
 	private HostData[] mHostDatas;
+	public string mServerIP = "192.168.10.4";
+	public int mServerPort = 25000;
 	
 	void Awake () {
 		NoNetwork tNetwork = GetComponent<NoNetwork>();
@@ -15,7 +17,7 @@ public class NoNetworkClient : MonoBehaviour
 	}
 	
 	void OnStartClient (string inGameType) {
-		var myNetworkConnectionError = Network.Connect("192.168.10.4", 25000);
+		var myNetworkConnectionError = Network.Connect(mServerIP, mServerPort);
 		Debug.Log(myNetworkConnectionError);
 	}
 }

@@ -32,7 +32,7 @@ public class NoSpline : MonoBehaviour
 
     public NoLine line
     {
-        get { return mLine; }
+        get { mLine.spline = this; return mLine; }
         set { mLine = value; }
     }
 
