@@ -49,14 +49,17 @@ public static class Battle
 
         // the player's soldier: an instance of the soldier prefab that carries the player's part
         var player = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(kPoolDir + "/Soldier"));
+        player.SetActive(false);
         player.name = "Player";
         player.AddComponent<SoldierPlayer>();
         player.transform.position = new Vector3(-50f, 0f, -5f);
         player.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
         NoFPSActor actor = player.GetComponent<NoFPSActor>();
         actor.FireTeamId(0);
+        player.SetActive(true);
         actor.FireNavAgentReset();
         scene.mPlayer = player.GetComponent<Soldier>();
+        scene.mGame.FireSoldierSpawn(scene.mPlayer);
         return scene;
     }
 

@@ -3,13 +3,15 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>A perspective camera at its transform looking along its forward; screen pixels from (0,0) bottom-left
-    /// to (Screen.width, Screen.height); a screen point's z is the distance along the view direction.</summary>
+    /// <summary>A camera at its transform looking along its forward; screen pixels from (0,0) bottom-left
+    /// to (Screen.width, Screen.height); a screen point's z is the distance along the view direction. The view
+    /// rectangle at distance z has the half-height z * tan(fieldOfView / 2), or orthographicSize when orthographic.</summary>
     public class Camera : Behaviour
     {
         static List<Camera> sCameras = new List<Camera>();
 
-        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f;
+        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, orthographicSize = 5f;
+        public bool orthographic;
 
         static Camera() { Engine.sReset += () => sCameras.Clear(); }
 
@@ -29,18 +31,18 @@ namespace UnityEngine
 
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
-        float tanHalfFov { get { return Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
+        float HalfHeight(float inZ) { return orthographic ? orthographicSize : inZ * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); }
 
         public Vector3 WorldToScreenPoint(Vector3 inPosition)
         {
             Vector3 aView = Quaternion.Inverse(transform.rotation) * (inPosition - transform.position);
-            float aHalfH = aView.z * tanHalfFov, aHalfW = aHalfH * aspect;
+            float aHalfH = HalfHeight(aView.z), aHalfW = aHalfH * aspect;
             return new Vector3((aView.x / aHalfW + 1f) * 0.5f * Screen.width, (aView.y / aHalfH + 1f) * 0.5f * Screen.height, aView.z);
         }
 
         public Vector3 ScreenToWorldPoint(Vector3 inPosition)
         {
-            float aHalfH = inPosition.z * tanHalfFov, aHalfW = aHalfH * aspect;
+            float aHalfH = HalfHeight(inPosition.z), aHalfW = aHalfH * aspect;
             var aView = new Vector3((inPosition.x / Screen.width * 2f - 1f) * aHalfW, (inPosition.y / Screen.height * 2f - 1f) * aHalfH, inPosition.z);
             return transform.position + transform.rotation * aView;
         }

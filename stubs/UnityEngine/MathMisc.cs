@@ -87,44 +87,6 @@ namespace UnityEngine
         public Vector3 size { get => mExtents * 2f; set => mExtents = value * 0.5f; }
         public Vector3 min => mCenter - mExtents;
         public Vector3 max => mCenter + mExtents;
-
-        public bool Contains(Vector3 inP)
-        {
-            Vector3 lo = min, hi = max;
-            return inP.x >= lo.x && inP.x <= hi.x && inP.y >= lo.y && inP.y <= hi.y && inP.z >= lo.z && inP.z <= hi.z;
-        }
-
-        public bool Intersects(Bounds inB)
-        {
-            Vector3 lo = min, hi = max, blo = inB.min, bhi = inB.max;
-            return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
-        }
-
-        public void Encapsulate(Vector3 inP)
-        {
-            Vector3 lo = Vector3.Min(min, inP), hi = Vector3.Max(max, inP);
-            mCenter = (lo + hi) * 0.5f; mExtents = (hi - lo) * 0.5f;
-        }
-
-        // Slab test; outDistance is where the ray enters (negative when it starts inside, as in Unity).
-        public bool IntersectRay(Ray inRay, out float outDistance)
-        {
-            double t0 = double.NegativeInfinity, t1 = double.PositiveInfinity;
-            Vector3 o = inRay.origin, d = inRay.direction, lo = min, hi = max;
-            for (int i = 0; i < 3; i++)
-            {
-                if (Math.Abs(d[i]) < 1e-12f)
-                {
-                    if (o[i] < lo[i] || o[i] > hi[i]) { outDistance = 0f; return false; }
-                    continue;
-                }
-                double a = (lo[i] - o[i]) / d[i], b = (hi[i] - o[i]) / d[i];
-                t0 = Math.Max(t0, Math.Min(a, b)); t1 = Math.Min(t1, Math.Max(a, b));
-            }
-            bool hit = t1 >= t0 && t1 >= 0.0;
-            outDistance = hit ? (float)t0 : 0f;
-            return hit;
-        }
     }
 
     public static class Random

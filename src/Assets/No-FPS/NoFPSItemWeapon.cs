@@ -262,6 +262,6 @@ public class NoFPSItemWeapon : NoFPSItem
 		float aDrop = inProjectileDef.GetDrop(inDis);
 		aPoint = aPoint + mZeroReleaseTrans.up * (-aDrop + mSightOffset);
 
-		mZeroReleaseTrans.LookAt(aPoint, mZeroReleaseTrans.up);
+		mZeroReleaseTrans.LookAt(mZeroReleaseTrans.position + aPoint, mZeroReleaseTrans.up);
 	}
 }

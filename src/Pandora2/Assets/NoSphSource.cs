@@ -79,8 +79,8 @@ public class NoSphSource:MonoBehaviour
 			
 			float len = Mathf.Sqrt(direction.x * direction.x + direction.y * direction.y);
 			
-			inDir.x /= len;
-			inDir.y /= len;
+			direction.x /= len;
+			direction.y /= len;
 		}
 		
 		public Material material;

@@ -23,6 +23,7 @@ public class SpawnSoldier : MonoBehaviour
 		actor.FireTeamId(mTeamId);
 		actor.FireAvoidancePriority(NoFPSActorNav.AvoidancePriority.kTier0);  //spawn as highest priority
 		actor.FireNavAgentReset();
+		Game.sInstance.FireSoldierSpawn(soldier.GetComponent<Soldier>());
 	}
 	
 	
