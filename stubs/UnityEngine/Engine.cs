@@ -51,7 +51,7 @@ namespace UnityEngine
             CallAll("Update");
             Resume(false);
             CallAll("LateUpdate");
-            if (Object.FindObjectsOfType(typeof(Camera)).Length > 0) CallAll("OnRenderObject");
+            if (Camera.main != null) CallAll("OnRenderObject");
             foreach (var o in sDestroyQueue.ToArray()) DestroyNow(o);
             sDestroyQueue.Clear();
         }

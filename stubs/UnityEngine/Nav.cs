@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.AI
 {
-    public enum ObstacleAvoidanceType { NoObstacleAvoidance, LowQualityObstacleAvoidance, MedQualityObstacleAvoidance, GoodQualityObstacleAvoidance, HighQualityObstacleAvoidance }
+    public enum ObstacleAvoidanceType { NoObstacleAvoidance }
 
     /// <summary>Each frame every live enabled agent moves straight toward its destination at its speed.</summary>
     public class NavMeshAgent : Behaviour
@@ -14,7 +14,7 @@ namespace UnityEngine.AI
         // settings kept as set (defaults as Unity's); only speed is used for the move
         public float speed = 3.5f, acceleration = 8f, angularSpeed = 120f;
         public bool autoBraking = true, autoRepath = true;
-        public ObstacleAvoidanceType obstacleAvoidanceType = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
+        public ObstacleAvoidanceType obstacleAvoidanceType;
         public int avoidancePriority = 50;
 
         Vector3 mDestination;
