@@ -320,6 +320,17 @@ public class PhysicsHelperTests : ContentWorld
     }
 
     [Fact]
+    public void AVolumeHalfUnderTheSurfaceIsHalfSubmergedAndHalfPushed()
+    {
+        float part = 0f;
+        Vector3 force = Vector3.zero;
+        Scene<NoPhysicsBuoyantVolume>("Buoy", v => { v.mRadius = 1; v.mOnBuoyancyUpdated = (p, f, b, s) => { force = f; part = s; }; }, V(3, 0, 4));
+        Run(kFrame);
+        Assert.Equal(0.5f, part, 3);
+        Near(V(0, 2f / 3f * Mathf.PI * 1030f * 9.81f, 0), force, 1f);
+    }
+
+    [Fact]
     public void JointRigDrivesTheJointsTargetRotation()
     {
         var go = new GameObject("Arm");

@@ -110,6 +110,18 @@ public class PoolAndSoundTests : FrameworkWorld
     }
 
     [Fact]
+    public void AnAddedSourcePlaysAtItsPositionAndPitchAndIsNamed()
+    {
+        NoSound sound = Scene<NoSound>("Sound");
+        AudioSource horn = new GameObject("Horn").AddComponent<AudioSource>();
+        sound.AddAudioSource(horn);
+        sound.Play("Horn", new Vector3(1f, 2f, 3f), 0.5f);
+        Assert.True(horn.isPlaying && horn.pitch == 0.5f && horn.transform.position == new Vector3(1f, 2f, 3f));
+        Assert.Same(horn.transform, sound.GetTransform("Horn"));
+        Assert.Contains("Horn", sound.audioSourceNames);
+    }
+
+    [Fact]
     public void MusicLoadsItsClipFromResourcesPlaysAndStops()
     {
         var clip = new AudioClip();

@@ -174,6 +174,28 @@ public class SoldierAITests : BattleWorld
         Assert.InRange(angle, 0f, 1f);
         Assert.True(RunUntil(() => Health(enemy) <= 0f, 1f));
     }
+
+    [Fact]
+    public void ASoldierLeadsAnEnemyWalkingAcrossItsView()
+    {
+        Random.InitState(4);
+        Battle.Scene scene = Battle.Build(0);
+        scene.mPlayer.gameObject.SetActive(false);
+        RemoveMarker();
+        Soldier shooter = Place(0, new Vector3(-60f, 0f, 0f));
+        Soldier enemy = Place(1, new Vector3(-20f, 0f, -6f), true);
+        int shots = 0, shooterId = Actor(shooter).GetInstanceID();
+        NoFPSProjectiles.Instance().HandleFireProjectile += (def, id, vel, pos, rot) => { if (id == shooterId) shots++; };
+
+        Assert.True(RunUntil(() =>
+        {
+            enemy.transform.position += new Vector3(0f, 0f, 4.7f * kFrame); // walking across at 4.7 m/s
+            enemy.FireUpdateVis();
+            return Health(enemy) <= 0f || shots > 1;
+        }, 6f));
+        Assert.Equal(1, shots);
+        Assert.Equal(0f, Health(enemy));
+    }
 }
 
 public class CaptureTests : BattleWorld

@@ -153,6 +153,24 @@ public class PlayerInputTests : PlayWorld
         Click(KeyCode.Z);
         Assert.Equal(zoom.position, cam.transform.position);
     }
+
+    [Fact]
+    public void CtrlTogglesWalkingAtHalfTheRunningSpeed()
+    {
+        Start();
+        var speeds = new List<float>();
+        for (int walk = 0; walk < 2; walk++)
+        {
+            Input.Press(KeyCode.W);
+            Run(1f);
+            Vector3 start = Player.transform.position;
+            Run(1f);
+            speeds.Add(Vector3.Distance(start, Player.transform.position));
+            Input.Release(KeyCode.W);
+            Click(KeyCode.LeftControl, kFrame, 1f);
+        }
+        Assert.Equal(speeds[0] * 0.5f, speeds[1], 1);
+    }
 }
 
 public class ItemZoomTests : PlayWorld

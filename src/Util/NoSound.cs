@@ -73,6 +73,10 @@ public class NoSound : MonoBehaviour {
     public void AddAudioSource(AudioSource inSource) {
         mAudioSources.Add(inSource);
         mAudioSourceIndexes.Add(inSource.name, mAudioSources.Count - 1);
+        System.Array.Resize(ref mTransforms, mAudioSources.Count);
+        mTransforms[mAudioSources.Count - 1] = inSource.transform;
+        System.Array.Resize(ref mAudioSourceNames, mAudioSources.Count);
+        mAudioSourceNames[mAudioSources.Count - 1] = inSource.name;
     }
 
     // Return audio source associated with this audio source name

@@ -102,6 +102,8 @@ namespace UnityEngine
             return new Vector3(Div(p.x, mLocalScale.x), Div(p.y, mLocalScale.y), Div(p.z, mLocalScale.z));
         }
 
+        public Vector3 InverseTransformDirection(Vector3 inDirection) { return Quaternion.Inverse(rotation) * inDirection; }
+
         public Matrix4x4 worldToLocalMatrix
         {
             get

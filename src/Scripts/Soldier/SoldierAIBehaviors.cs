@@ -407,7 +407,7 @@ public class SoldierAIBehaviors : MonoBehaviour
 		{
 			Vector3 targetPosition = mTarget.GetAimPos(mTargetAimId);
 			NoFPSProjectileTargetSolution projectileSolution = new NoFPSProjectileTargetSolution();
-			projectileSolution.SetTargetInfo(targetPosition, mTarget.mVelocity, mTarget.mVelocity.magnitude);
+			projectileSolution.SetTargetInfo(targetPosition, mTarget.mVelocity / Time.deltaTime, mTarget.mVelocity.magnitude / Time.deltaTime);
 			mSoldier.RequestTargetSolution(ref projectileSolution);
 			mAimPos = projectileSolution.mAimPos;
 

@@ -49,6 +49,10 @@ public class SoldierPlayer : MonoBehaviour
 
 		Vector3 move = mInput.move;
 		mSoldier.RequestClampedMoveInput(ref move, mInput.isSprint);
+		if(mInput.isWalk)
+		{
+			move *= 0.5f;
+		}
 		mActor.FireMove(move);
 
 		mSoldier.FireIsTriggerPulled(mInput.isTrigger, false);

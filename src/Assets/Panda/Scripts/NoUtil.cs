@@ -84,7 +84,7 @@ public class NoUtil
     public static float GetAngleBetweenTwoPoints(Transform inTransform0, Transform inTransform1)
     {
         Vector3 relativePoint = inTransform1.position - inTransform0.position;
-        relativePoint = inTransform1.InverseTransformPoint(relativePoint);
+        relativePoint = inTransform1.InverseTransformDirection(relativePoint);
         return Mathf.Atan2(relativePoint.y, relativePoint.x) * Mathf.Rad2Deg;
     }
 
@@ -233,7 +233,7 @@ public class NoUtil
 
         float interval = 1.0f / (inColors.Length - 1);
         float percentLerp = 0.0f;
-        float intendedPercent = interval * inColors.Length;
+        float intendedPercent = interval * (inColors.Length - 1);
         if (inPercent > intendedPercent)
         {
             inPercent = intendedPercent;
@@ -326,7 +326,7 @@ public class NoUtil
         {
             if (origval.IndexOf('.') + inDecimalPlaces < origval.Length)
             {
-                origval = origval.Remove(origval.IndexOf('.') + inDecimalPlaces);
+                origval = origval.Remove(origval.IndexOf('.') + inDecimalPlaces + 1);
             }
         }
         return origval;

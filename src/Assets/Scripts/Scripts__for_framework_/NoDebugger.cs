@@ -146,6 +146,7 @@ public class NoDebug
                     if (timer > inPointTime)
                     {
                         DrawLocator(simPos, inPointSize, inPointColor);
+                        Gizmos.color = inColor;
                         drawPoint = true;
                     }
                 }

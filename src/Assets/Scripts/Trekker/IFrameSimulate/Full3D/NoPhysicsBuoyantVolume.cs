@@ -39,7 +39,7 @@ public class NoPhysicsBuoyantVolume : MonoBehaviour
 
     Vector3 GetSurfacePos(Vector3 inPos)
     {
-        return Vector3.zero;
+        return new Vector3(inPos.x, 0f, inPos.z);
     }
     
     public bool IsUnderwater
