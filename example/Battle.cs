@@ -29,6 +29,7 @@ public static class Battle
         ground.layer = LayerMask.NameToLayer("Ground");
         ground.transform.position = new Vector3(0f, -0.5f, 0f);
         ground.AddComponent<BoxCollider>().size = new Vector3(400f, 1f, 400f);
+        ground.AddComponent<NoFPSOriginTransformShifter>();
 
         GameObject base0 = AddBase("Base0", new Vector3(-60f, 0f, 0f), 90f, 0);
         GameObject baseNeutral = AddBase("BaseNeutral", Vector3.zero, 0f, -1);
@@ -69,6 +70,7 @@ public static class Battle
         go.transform.position = inPos;
         go.transform.rotation = Quaternion.Euler(0f, inYaw, 0f);
         go.AddComponent<Base>();
+        go.AddComponent<NoFPSOriginTransformShifter>();
         go.AddComponent<BaseTeam>().mTeamId = inTeamId;
         go.AddComponent<BaseSpawn>();
         BaseCapture capture = go.AddComponent<BaseCapture>();
@@ -114,6 +116,7 @@ public static class Battle
         soldier.AddComponent<NoFPSActor>();
         soldier.AddComponent<NoFPSActorNav>();
         NoFPSActorPhysics physics = soldier.AddComponent<NoFPSActorPhysics>();
+        physics.mMaxSpeed = 6f; // a run (0.8) stays at 4.8 m/s, a sprint reaches 6
         physics.mPhysicMat = new PhysicMaterial();
         physics.mGroundLayer = LayerMask.GetMask("Ground");
         soldier.AddComponent<NoFPSActorTeam>();

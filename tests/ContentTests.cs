@@ -76,6 +76,17 @@ public class ButtonTests : ContentWorld
     }
 
     [Fact]
+    public void APressUnderAnOrthographicCameraFindsTheSwipePadAwayFromTheCentre()
+    {
+        Camera cam = Scene<Camera>("Camera", c => { c.orthographic = true; c.orthographicSize = 5f; }, V(0, 0, -10));
+        NoButtonSwipe pad = Scene<NoButtonSwipe>("Pad", p => p.gameObject.AddComponent<BoxCollider>(), V(4, 2, 0));
+        var data = new PointerEventData(EventSystem.current) { position = cam.WorldToScreenPoint(V(4, 2, 0)) };
+        var hits = new List<RaycastResult>();
+        EventSystem.current.RaycastAll(data, hits);
+        Assert.Same(pad.gameObject, hits.Single().gameObject);
+    }
+
+    [Fact]
     public void VRClickClicksTheButtonTheCameraLooksAtAndMoreGamesLogsIt()
     {
         Scene<Camera>("Camera");
@@ -404,6 +415,24 @@ public class PhysicsHelperTests : ContentWorld
         Body("Ball", V(0, 2, 0), go => go.AddComponent<SphereCollider>().radius = 0.25f);
         Assert.True(RunUntil(() => log.Count == 2, 1f));
         Assert.Equal(new[] { "enter Zone Ball", "exit Zone Ball" }, log);
+    }
+
+    [Fact]
+    public void CollisionEventRaisesTriggerStayAndCollisionEnterStayExitForBodiesPassingThrough()
+    {
+        var log = new List<string>();
+        NoPhysicsCollisionEvent zone = Scene<NoPhysicsCollisionEvent>("Zone", z => z.gameObject.AddComponent<BoxCollider>().isTrigger = true);
+        NoPhysicsCollisionEvent wall = Scene<NoPhysicsCollisionEvent>("Wall", w => w.gameObject.AddComponent<BoxCollider>(), V(5, 0, 0));
+        zone.HandleTriggerStay += (g, c) => log.Add("trigger stay " + c.name);
+        wall.HandleCollisionEnter += (g, c) => log.Add("enter " + g.name + (c != null));
+        wall.HandleCollisionStay += (g, c) => log.Add("stay " + g.name + (c != null));
+        wall.HandleCollisionExit += (g, c) => log.Add("exit " + g.name + (c != null));
+        Body("Ball", V(0, 2, 0), go => go.AddComponent<SphereCollider>().radius = 0.25f);
+        Body("Rock", V(5, 2, 0), go => go.AddComponent<SphereCollider>().radius = 0.25f);
+        Run(1f);
+        string[] wallLog = log.Where(l => !l.StartsWith("trigger")).Distinct().ToArray(), zoneLog = log.Where(l => l.StartsWith("trigger")).ToArray();
+        Assert.Equal(new[] { "enter WallTrue", "stay WallTrue", "exit WallTrue" }, wallLog);
+        Assert.True(zoneLog.Length > 2 && zoneLog.All(l => l == "trigger stay Ball"));
     }
 
     [Fact]

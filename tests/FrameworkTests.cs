@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using Dir = NoInputSwipe.SwipeDir;
 using Key = NoInputKey.Type;
@@ -374,6 +375,21 @@ public class SceneTests : FrameworkWorld
         NoSceneLoader loader = Scene<NoSceneLoader>("Loader"); // the loader scene loads the level on its start
         Engine.Step(kFrame);
         Assert.True(loader == null && music != null && NoSceneLoader.sLevelName == "Game");
+    }
+
+    [Fact]
+    public void LoadingThroughALoaderSceneBuildsTheLoaderWhichLoadsTheLevel()
+    {
+        var built = new List<string>();
+        SceneManager.Register("Loading", () => { built.Add("Loading"); Scene<NoSceneLoader>("Loader"); });
+        SceneManager.Register("Level2", () => built.Add("Level2"));
+        GameObject menu = new GameObject("Menu");
+        NoSceneLoader.Load("Level2", "Loading");
+        Assert.Equal("Loading", SceneManager.loadedSceneName);
+        Engine.Step(kFrame);
+        Assert.True(menu == null && SceneManager.loadedSceneName == "Level2" && Object.FindObjectsOfType(typeof(NoSceneLoader)).Length == 0);
+        Engine.Step(kFrame);
+        Assert.Equal(new[] { "Loading", "Level2" }, built);
     }
 
     [Fact]

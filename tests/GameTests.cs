@@ -222,6 +222,22 @@ public class CaptureTests : BattleWorld
     }
 
     [Fact]
+    public void ASoldierLeavingTheRadiusDiagonallyStopsItsCapture()
+    {
+        Battle.Scene scene = Battle.Build(0);
+        RemoveMarker();
+        Base neutral = scene.mBases[1];
+        var log = new List<string>();
+        neutral.HandleCaptureStart += (id, team) => log.Add("start");
+        neutral.HandleCaptureStop += (id, team) => log.Add("stop");
+        Soldier soldier = Place(1, new Vector3(5f, 0f, 5f), true);
+        Run(0.2f);
+        soldier.transform.position = new Vector3(18.4f, 0f, 18.4f); // 26 m out, inside the radius's bounding box
+        Run(0.2f);
+        Assert.Equal(new[] { "start", "stop" }, log);
+    }
+
+    [Fact]
     public void GameOverWhenOneTeamHoldsEveryBaseStopsSpawning()
     {
         Random.InitState(5);

@@ -285,7 +285,6 @@ public class OriginTests : PlayWorld
         mScene = Battle.Build(0);
         All<SpawnSoldier>()[0].gameObject.SetActive(false);
         Transform ground = All<BoxCollider>().Single(c => c.gameObject.layer == LayerMask.NameToLayer("Ground")).transform;
-        ground.gameObject.AddComponent<NoFPSOriginTransformShifter>();
         try
         {
             Engine.Step(kFrame);

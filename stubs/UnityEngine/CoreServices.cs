@@ -90,7 +90,7 @@ namespace UnityEngine
         public static bool isEditor { get; set; }
         public static bool isPlaying { get; set; }
         public static int targetFrameRate { get; set; }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
+        public static NetworkReachability internetReachability { get; set; }
 
         static Application() { Reset(); }
 
@@ -100,6 +100,7 @@ namespace UnityEngine
             isEditor = false;
             isPlaying = true;
             targetFrameRate = -1;
+            internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
 
         public static void Quit() { Engine.Broadcast("OnApplicationQuit"); }
@@ -253,8 +254,24 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
+    /// <summary>The host registers how a scene is built under its name; a load unloads the scene (its objects go at the end of
+    /// the frame) and builds the scene registered under the name as the next frame begins. loadedSceneName is the last loaded.</summary>
     public static class SceneManager
     {
-        public static void LoadScene(string inSceneName) { Engine.UnloadScene(); }
+        static readonly Dictionary<string, Action> sScenes = new Dictionary<string, Action>();
+
+        static SceneManager() { Engine.sReset += () => { sScenes.Clear(); loadedSceneName = null; }; }
+
+        public static string loadedSceneName { get; private set; }
+
+        public static void Register(string inSceneName, Action inBuild) { sScenes[inSceneName] = inBuild; }
+
+        public static void LoadScene(string inSceneName)
+        {
+            Engine.UnloadScene();
+            loadedSceneName = inSceneName;
+            Action build;
+            if (sScenes.TryGetValue(inSceneName, out build)) Engine.Post(build);
+        }
     }
 }

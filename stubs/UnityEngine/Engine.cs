@@ -15,6 +15,7 @@ namespace UnityEngine
         static readonly List<Object> sDestroyQueue = new List<Object>();
         static readonly ConcurrentQueue<Action> sPosted = new ConcurrentQueue<Action>();
         static readonly Dictionary<(Type, string), MethodInfo> sMethods = new Dictionary<(Type, string), MethodInfo>();
+        internal static int sChanges;   // components added or removed: what is cached on them is read again
         static double sFixedTime;
         static int sFixedStep;
 
@@ -100,7 +101,7 @@ namespace UnityEngine
                 if (mb.mIsStarted && mb.mEnabled && mb.isLive) Call(mb, inMessage);
         }
 
-        static MethodInfo Find(Type inType, string inName)
+        internal static MethodInfo Find(Type inType, string inName)
         {
             MethodInfo m;
             if (sMethods.TryGetValue((inType, inName), out m)) return m;
@@ -230,6 +231,7 @@ namespace UnityEngine
             {
                 Retire(c);
                 c.gameObject.mComponents.Remove(c);
+                sChanges++;
             }
             else inObj.mIsDestroyed = true;
         }

@@ -31,7 +31,7 @@ namespace UnityEngine.EventSystems
     }
 
     /// <summary>current is the first live enabled EventSystem; when the scene has none, one is made (as the editor adds
-    /// one with the UI). RaycastAll casts from Camera.main through the pointer, as a PhysicsRaycaster on it would.</summary>
+    /// one with the UI). RaycastAll casts from Camera.main through the pointer (along its forward when orthographic), as a PhysicsRaycaster on it would.</summary>
     public class EventSystem : Behaviour
     {
         const int kMaxHits = 64;
@@ -59,7 +59,7 @@ namespace UnityEngine.EventSystems
             Camera aCamera = Camera.main;
             if (aCamera == null) return;
             Vector3 aNear = aCamera.ScreenToWorldPoint(new Vector3(inData.position.x, inData.position.y, aCamera.nearClipPlane));
-            Vector3 aDir = (aNear - aCamera.transform.position).normalized;
+            Vector3 aDir = aCamera.orthographic ? aCamera.transform.forward : (aNear - aCamera.transform.position).normalized;
             var aHits = new RaycastHit[kMaxHits];
             int aCount = Physics.RaycastNonAlloc(aNear, aDir, aHits, aCamera.farClipPlane - aCamera.nearClipPlane, -1, QueryTriggerInteraction.Collide);
             for (int i = 0; i < aCount; i++)

@@ -50,6 +50,7 @@ namespace UnityEngine
         {
             inComponent.mGameObject = this;
             mComponents.Add(inComponent);
+            Engine.sChanges++;
             if (inComponent is MonoBehaviour mb) Engine.sBehaviours.Add(mb);
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Physics (gravity, raycasts, the fixed step of bodies and trigger messages).
+// Stand-in for the Unity engine: Physics (gravity, raycasts, the fixed step of bodies, trigger and collision messages).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -23,13 +23,16 @@ namespace UnityEngine
         internal static readonly List<Rigidbody> sBodies = new List<Rigidbody>();
         internal static readonly List<Collider> sColliders = new List<Collider>();
 
-        // Trigger pairs (trigger, other) whose bounds overlapped after the last step, by their instance ids.
-        static Dictionary<long, (Collider, Collider)> sPairs = new Dictionary<long, (Collider, Collider)>();
-        static Dictionary<long, (Collider, Collider)> sNextPairs = new Dictionary<long, (Collider, Collider)>();
-        static readonly List<(string, Collider, Collider)> sMessages = new List<(string, Collider, Collider)>();
-        static readonly List<Collider> sOthers = new List<Collider>();
-        static readonly List<Rigidbody> sOtherBodies = new List<Rigidbody>();
-        static readonly List<Vector3> sOtherMins = new List<Vector3>(), sOtherMaxs = new List<Vector3>();
+        // Pairs that overlapped after the last step, by their instance ids: (trigger, other) and (collider with a body, other
+        // collider), neither a trigger; the flag tells a trigger pair.
+        static Dictionary<long, (Collider, Collider, bool)> sPairs = new Dictionary<long, (Collider, Collider, bool)>();
+        static Dictionary<long, (Collider, Collider, bool)> sNextPairs = new Dictionary<long, (Collider, Collider, bool)>();
+        static readonly List<(string, Collider, Collider, bool)> sMessages = new List<(string, Collider, Collider, bool)>();
+        // The live colliders of a step, their bodies and world boxes; the indexes of those with a body.
+        static readonly List<Collider> sLive = new List<Collider>();
+        static readonly List<Rigidbody> sLiveBodies = new List<Rigidbody>();
+        static readonly List<Vector3> sLiveMins = new List<Vector3>(), sLiveMaxs = new List<Vector3>();
+        static readonly List<int> sOthers = new List<int>();
         static readonly List<RaycastHit> sHits = new List<RaycastHit>();
 
         static Physics()
@@ -103,56 +106,99 @@ namespace UnityEngine
             sColliders.RemoveAll(c => c.mIsDestroyed);
             float dt = Time.fixedDeltaTime;
             for (int i = 0; i < sBodies.Count; i++) sBodies[i].Step(dt);
-            StepTriggers();
+            StepContacts();
         }
 
-        // Pairs of a trigger and a collider with a Rigidbody on its object or above it; overlap by world bounds.
-        static void StepTriggers()
+        // Pairs of a trigger and a collider with a Rigidbody on its object or above it, and pairs of two colliders that are not
+        // triggers where at least one has a Rigidbody (of their own, not the same one); overlap by world bounds, a sphere
+        // trigger by its sphere. Enter, stay and exit messages; no collision response.
+        static void StepContacts()
         {
+            bool isCollisionHeard = IsCollisionHeard();
+            sLive.Clear();
+            sLiveBodies.Clear();
+            sLiveMins.Clear();
+            sLiveMaxs.Clear();
             sOthers.Clear();
-            sOtherBodies.Clear();
-            sOtherMins.Clear();
-            sOtherMaxs.Clear();
             Vector3 min, max;
             foreach (var c in sColliders)
             {
                 if (!c.isLive) continue;
                 Rigidbody b = c.attachedRigidbody;
-                if (b == null) continue;
+                if (b == null && !c.isTrigger && !isCollisionHeard) continue;
                 c.GetBox(out min, out max);
-                sOthers.Add(c);
-                sOtherBodies.Add(b);
-                sOtherMins.Add(min);
-                sOtherMaxs.Add(max);
+                if (b != null) sOthers.Add(sLive.Count);
+                sLive.Add(c);
+                sLiveBodies.Add(b);
+                sLiveMins.Add(min);
+                sLiveMaxs.Add(max);
             }
             sNextPairs.Clear();
-            foreach (var t in sColliders)
+            Vector3 centre = Vector3.zero;
+            float radius = 0f;
+            for (int k = 0; k < sLive.Count; k++)
             {
-                if (!t.isTrigger || !t.isLive) continue;
-                Rigidbody tb = t.attachedRigidbody;
-                t.GetBox(out min, out max);
-                for (int i = 0; i < sOthers.Count; i++)
+                Collider t = sLive[k];
+                Rigidbody tb = sLiveBodies[k];
+                bool isTrigger = t.isTrigger, hasBody = !ReferenceEquals(tb, null);
+                int id = t.GetInstanceID();
+                min = sLiveMins[k];
+                max = sLiveMaxs[k];
+                SphereCollider sphere = isTrigger ? t as SphereCollider : null;
+                if (sphere != null) sphere.GetSphere(out centre, out radius);
+                foreach (int i in sOthers)
                 {
-                    Collider c = sOthers[i];
-                    if (c == t || (tb != null && sOtherBodies[i] == tb)) continue;
-                    // two triggers that each have a body: the pair is kept once, from the lower id's side
-                    if (c.isTrigger && tb != null && c.GetInstanceID() < t.GetInstanceID()) continue;
-                    if (Overlap(min, max, sOtherMins[i], sOtherMaxs[i])) sNextPairs[Key(t, c)] = (t, c);
+                    Collider c = sLive[i];
+                    if (ReferenceEquals(c, t) || (hasBody && ReferenceEquals(sLiveBodies[i], tb))) continue;
+                    if (isTrigger)
+                    {
+                        // two triggers that each have a body: the pair is kept once, from the lower id's side
+                        if (c.isTrigger && hasBody && c.GetInstanceID() < id) continue;
+                    }
+                    // two colliders that each have a body: likewise
+                    else if (!isCollisionHeard || c.isTrigger || (hasBody && c.GetInstanceID() < id)) continue;
+                    if (sphere != null ? Overlap(centre, radius, sLiveMins[i], sLiveMaxs[i]) : Overlap(min, max, sLiveMins[i], sLiveMaxs[i]))
+                        sNextPairs[Key(t, c)] = (t, c, isTrigger);
                 }
             }
             sMessages.Clear();
             foreach (var p in sPairs)
-                if (!sNextPairs.ContainsKey(p.Key) && p.Value.Item1.isLive && p.Value.Item2.isLive) sMessages.Add(("OnTriggerExit", p.Value.Item1, p.Value.Item2));
+                if (!sNextPairs.ContainsKey(p.Key) && p.Value.Item1.isLive && p.Value.Item2.isLive) sMessages.Add((p.Value.Item3 ? "OnTriggerExit" : "OnCollisionExit", p.Value.Item1, p.Value.Item2, p.Value.Item3));
             foreach (var p in sNextPairs)
-                if (!sPairs.ContainsKey(p.Key)) sMessages.Add(("OnTriggerEnter", p.Value.Item1, p.Value.Item2));
+            {
+                bool isStay = sPairs.ContainsKey(p.Key);
+                string message = p.Value.Item3 ? (isStay ? "OnTriggerStay" : "OnTriggerEnter") : (isStay ? "OnCollisionStay" : "OnCollisionEnter");
+                sMessages.Add((message, p.Value.Item1, p.Value.Item2, p.Value.Item3));
+            }
             var swap = sPairs;
             sPairs = sNextPairs;
             sNextPairs = swap;
             foreach (var m in sMessages)
             {
-                Send(m.Item1, m.Item2, m.Item3);
-                Send(m.Item1, m.Item3, m.Item2);
+                Send(m.Item1, m.Item2, m.Item4 ? m.Item3 : (object)new Collision());
+                Send(m.Item1, m.Item3, m.Item4 ? m.Item2 : (object)new Collision());
             }
+        }
+
+        static int sHeardChanges = -1;
+        static bool sIsCollisionHeard;
+
+        // Whether a behaviour has OnCollisionEnter, OnCollisionStay or OnCollisionExit (looked at again after a change of components).
+        static bool IsCollisionHeard()
+        {
+            if (sHeardChanges == Engine.sChanges) return sIsCollisionHeard;
+            sHeardChanges = Engine.sChanges;
+            sIsCollisionHeard = false;
+            foreach (var mb in Engine.sBehaviours)
+            {
+                System.Type type = mb.GetType();
+                if (Engine.Find(type, "OnCollisionEnter") != null || Engine.Find(type, "OnCollisionStay") != null || Engine.Find(type, "OnCollisionExit") != null)
+                {
+                    sIsCollisionHeard = true;
+                    break;
+                }
+            }
+            return sIsCollisionHeard;
         }
 
         static long Key(Collider inA, Collider inB) { return ((long)inA.GetInstanceID() << 32) | (uint)inB.GetInstanceID(); }
@@ -163,14 +209,21 @@ namespace UnityEngine
                 && inMinA.z <= inMaxB.z && inMinB.z <= inMaxA.z;
         }
 
+        // A sphere and a box: the box's point nearest the centre is within the radius.
+        static bool Overlap(Vector3 inCentre, float inRadius, Vector3 inMin, Vector3 inMax)
+        {
+            Vector3 d = inCentre - Vector3.Max(inMin, Vector3.Min(inMax, inCentre));
+            return d.sqrMagnitude <= inRadius * inRadius;
+        }
+
         // To the collider's object and, when it differs, to the object of its Rigidbody (as Unity does).
-        static void Send(string inMessage, Collider inTo, Collider inOther)
+        static void Send(string inMessage, Collider inTo, object inArg)
         {
             if (inTo.mIsDestroyed) return;
             GameObject go = inTo.gameObject;
-            go.SendMessage(inMessage, inOther);
+            go.SendMessage(inMessage, inArg);
             Rigidbody b = inTo.attachedRigidbody;
-            if (b != null && b.gameObject != go) b.gameObject.SendMessage(inMessage, inOther);
+            if (b != null && b.gameObject != go) b.gameObject.SendMessage(inMessage, inArg);
         }
 
         static void OnReset()

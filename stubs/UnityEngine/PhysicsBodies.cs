@@ -109,7 +109,7 @@ namespace UnityEngine
         public PhysicMaterialCombine frictionCombine;
     }
 
-    // The argument of OnCollision* messages (the stand-in sends none).
+    // The argument of OnCollision* messages (no contact details are kept).
     public class Collision
     {
     }

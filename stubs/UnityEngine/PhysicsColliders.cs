@@ -257,11 +257,20 @@ namespace UnityEngine
 
         internal override void GetBox(out Vector3 outMin, out Vector3 outMax)
         {
-            Pose p = new Pose(transform);
-            float r = SphereRadius(p, radius);
-            Vector3 c = p.ToWorld(center), e = new Vector3(r, r, r);
+            Vector3 c;
+            float r;
+            GetSphere(out c, out r);
+            Vector3 e = new Vector3(r, r, r);
             outMin = c - e;
             outMax = c + e;
+        }
+
+        // World centre and radius.
+        internal void GetSphere(out Vector3 outCenter, out float outRadius)
+        {
+            Pose p = new Pose(transform);
+            outCenter = p.ToWorld(center);
+            outRadius = SphereRadius(p, radius);
         }
     }
 
