@@ -31,7 +31,8 @@ namespace UnityEngine.EventSystems
     }
 
     /// <summary>current is the first live enabled EventSystem; when the scene has none, one is made (as the editor adds
-    /// one with the UI). RaycastAll casts from Camera.main through the pointer (along its forward when orthographic), as a PhysicsRaycaster on it would.</summary>
+    /// one with the UI). RaycastAll casts from Camera.main through the pointer (along its forward when orthographic), as a
+    /// PhysicsRaycaster on it would.</summary>
     public class EventSystem : Behaviour
     {
         const int kMaxHits = 64;
