@@ -231,7 +231,6 @@ namespace UnityEngine
             {
                 Retire(c);
                 c.gameObject.mComponents.Remove(c);
-                sChanges++;
             }
             else inObj.mIsDestroyed = true;
         }
@@ -258,6 +257,7 @@ namespace UnityEngine
                 sBehaviours.Remove(mb);
             }
             inComponent.mIsDestroyed = true;
+            sChanges++;
         }
 
         // SceneManager.LoadScene: everything but DontDestroyOnLoad goes at the end of the frame.

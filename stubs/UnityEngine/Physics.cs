@@ -141,6 +141,7 @@ namespace UnityEngine
                 Collider t = sLive[k];
                 Rigidbody tb = sLiveBodies[k];
                 bool isTrigger = t.isTrigger, hasBody = !ReferenceEquals(tb, null);
+                if (!isTrigger && !isCollisionHeard) continue;
                 int id = t.GetInstanceID();
                 min = sLiveMins[k];
                 max = sLiveMaxs[k];
@@ -156,7 +157,7 @@ namespace UnityEngine
                         if (c.isTrigger && hasBody && c.GetInstanceID() < id) continue;
                     }
                     // two colliders that each have a body: likewise
-                    else if (!isCollisionHeard || c.isTrigger || (hasBody && c.GetInstanceID() < id)) continue;
+                    else if (c.isTrigger || (hasBody && c.GetInstanceID() < id)) continue;
                     if (sphere != null ? Overlap(centre, radius, sLiveMins[i], sLiveMaxs[i]) : Overlap(min, max, sLiveMins[i], sLiveMaxs[i]))
                         sNextPairs[Key(t, c)] = (t, c, isTrigger);
                 }
