@@ -84,7 +84,11 @@ public class ShotTests : PlayWorld
         float health = 1f;
         target.RequestHealth(ref health);
         Assert.Equal(0f, health);
-        Assert.Equal(3, All<FxBloodCollision>()[0].GetComponent<ParticleSystem>().particleCount);
+        ParticleSystem blood = All<FxBloodCollision>()[0].GetComponent<ParticleSystem>();
+        Assert.Equal(3, blood.particleCount);
+        blood.Collide(new GameObject("Wall"), Enumerable.Repeat(new ParticleCollisionEvent { normal = Vector3.right }, 8).ToArray());
+        Assert.Equal(8, All<Projector>().Length);
+        Assert.All(All<Projector>(), p => Assert.True(Vector3.Angle(p.transform.forward, Vector3.left) < 10.1f));
         SoldierRagdoll ragdoll = All<SoldierRagdoll>().Single();
         Assert.Equal(target.transform.position, ragdoll.transform.position);
         Assert.False(Rig(target).gameObject.activeSelf);
@@ -106,6 +110,20 @@ public class ShotTests : PlayWorld
         Run(0.8f);
         Assert.Single(Rounds());
         Run(0.2f);
+        Assert.Empty(Rounds());
+
+        // a wall and a soldier behind it in the same step: the round stops at the wall
+        Soldier target = Spawn(1, Player.transform.position + Forward() * 20f, 0f);
+        Vector3 aim = Rig(target).GetComponent<NoFPSTarget>().GetAimPos(1), dir = (aim - Player.transform.position).normalized;
+        GameObject wall = new GameObject("Wall");
+        wall.layer = LayerMask.NameToLayer("Ground");
+        wall.transform.position = aim - dir * 1.5f;
+        wall.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
+        NoFPSProjectiles.Instance().FireProjectile(new NoFPSProjectileDef(), 0, Vector3.zero, aim - dir * 3f, Quaternion.LookRotation(dir));
+        Run(0.1f);
+        float health = 0f;
+        target.RequestHealth(ref health);
+        Assert.Equal(1f, health);
         Assert.Empty(Rounds());
     }
 }
@@ -170,6 +188,34 @@ public class PlayerInputTests : PlayWorld
             Click(KeyCode.LeftControl, kFrame, 1f);
         }
         Assert.Equal(speeds[0] * 0.5f, speeds[1], 1);
+    }
+
+    [Fact]
+    public void MoveSensitivityScalesAHeldKeyAndAPauseKeepsTheMove()
+    {
+        Start();
+        NoFPSInput input = Player.GetComponent<NoFPSInput>();
+        input.mMoveSensitivity = new Vector3(0.5f, 0.5f, 0.5f);
+        Input.Press(KeyCode.W);
+        Run(1f);
+        Assert.Equal(0.5f, input.move.z, 3);
+        Time.timeScale = 0f;
+        for (int i = 0; i < 10; i++) Engine.Step(kFrame);
+        Time.timeScale = 1f;
+        Run(0.2f);
+        Assert.Equal(0.5f, input.move.z, 3);
+    }
+
+    [Fact]
+    public void ADestroyedPlayerTakesItsCameraAndNavAgentWithIt()
+    {
+        Start();
+        Camera cam = Player.GetComponent<NoFPSCamera>().cam;
+        int agents = All<UnityEngine.AI.NavMeshAgent>().Length;
+        Object.Destroy(Player.gameObject);
+        Run(0.3f);
+        Assert.True(cam == null);
+        Assert.Equal(agents - 1, All<UnityEngine.AI.NavMeshAgent>().Length);
     }
 }
 

@@ -53,7 +53,8 @@ namespace UnityEngine
             Resume(false);
             CallAll("LateUpdate");
             if (Camera.main != null) CallAll("OnRenderObject");
-            foreach (var o in sDestroyQueue.ToArray()) DestroyNow(o);
+            // what an OnDestroy destroys goes in the same pass
+            for (int i = 0; i < sDestroyQueue.Count; i++) DestroyNow(sDestroyQueue[i]);
             sDestroyQueue.Clear();
         }
 

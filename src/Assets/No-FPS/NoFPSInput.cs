@@ -276,7 +276,7 @@ public class NoFPSInput : MonoBehaviour
 	void Update()
 	{
 		float aTimeScale = 1.0f;
-		if (Time.timeScale != 1.0f)
+		if (Time.timeScale != 1.0f && Time.timeScale > 0.0f)
 		{
 			aTimeScale = 1.0f / Time.timeScale;
 		}
@@ -302,13 +302,14 @@ public class NoFPSInput : MonoBehaviour
 			mLean = 1.0f;
 		}
        
-		mKeyInput.x *= mMoveSensitivity.x;
-		mKeyInput.y *= mMoveSensitivity.y;
-		mKeyInput.z *= mMoveSensitivity.z;
+		Vector3 aKeyInput = mKeyInput;
+		aKeyInput.x *= mMoveSensitivity.x;
+		aKeyInput.y *= mMoveSensitivity.y;
+		aKeyInput.z *= mMoveSensitivity.z;
 		
-		mMove.x = Mathf.Lerp(mMove.x, mKeyInput.x, mMoveSmoothing.x * Time.deltaTime * aTimeScale);
-		mMove.y = Mathf.Lerp(mMove.y, mKeyInput.y, mMoveSmoothing.y * Time.deltaTime * aTimeScale);
-		mMove.z = Mathf.Lerp(mMove.z, mKeyInput.z, mMoveSmoothing.z * Time.deltaTime * aTimeScale);
+		mMove.x = Mathf.Lerp(mMove.x, aKeyInput.x, mMoveSmoothing.x * Time.deltaTime * aTimeScale);
+		mMove.y = Mathf.Lerp(mMove.y, aKeyInput.y, mMoveSmoothing.y * Time.deltaTime * aTimeScale);
+		mMove.z = Mathf.Lerp(mMove.z, aKeyInput.z, mMoveSmoothing.z * Time.deltaTime * aTimeScale);
 
 		if (Input.GetMouseButtonDown(0) || Input.GetMouseButton(0))
 		{

@@ -48,8 +48,8 @@ public class FxBlood : MonoBehaviour
             p.transform.position = ev.intersection;
             p.transform.forward = -ev.normal;
             p.transform.position += ev.normal*(UnityEngine.Random.Range(0.5f,1f));
-            p.transform.Rotate(transform.forward,UnityEngine.Random.Range(0f,180f),Space.World);
-            p.transform.Rotate(transform.right,UnityEngine.Random.Range(-10f,10f),Space.World);
+            p.transform.Rotate(p.transform.forward,UnityEngine.Random.Range(0f,180f),Space.World);
+            p.transform.Rotate(p.transform.right,UnityEngine.Random.Range(-10f,10f),Space.World);
             p.gameObject.SetActive(true);
             mProjectorId++;
             if ( mProjectorId == mProjectors.Count )

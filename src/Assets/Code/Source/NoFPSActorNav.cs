@@ -116,10 +116,23 @@ public class NoFPSActorNav : MonoBehaviour
 
 	private void OnDrawGizmos()
 	{
+		if (mNavAgent == null)
+		{
+			return;
+		}
 
 		Gizmos.color = Color.magenta;
 		Gizmos.DrawWireSphere(mNavAgent.transform.position, 0.25f);
 		Gizmos.DrawSphere(mNavAgent.destination, 0.25f);
+	}
+
+	private void OnDestroy()
+	{
+		NoUpdate.Instance().RemoveUpdate(kManualUpdateTime, ManualUpdate);
+		if (mNavAgent != null)
+		{
+			Destroy(mNavAgent.gameObject);
+		}
 	}
 
 	private void OnIsStuck(ref bool inT)

@@ -184,6 +184,10 @@ public class NoFPSCamera : MonoBehaviour
 	private void OnDestroy()
 	{
 		sCamera = null;
+		if (mCamera != null)
+		{
+			Destroy(mCamera.gameObject);
+		}
 	}
 
 	private void ShiftCheck()
@@ -274,7 +278,10 @@ public class NoFPSCamera : MonoBehaviour
 
 	public void ZoomReset()
 	{
-		mState = State.kItemToDefault;
+		if (mState != State.kDefault)
+		{
+			mState = State.kItemToDefault;
+		}
 		mZoomT = 0.0f;
 		mMaxFOV = kMaxFOV;
 		mMinFOV = kMinFOV;

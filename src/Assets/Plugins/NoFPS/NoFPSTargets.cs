@@ -57,7 +57,8 @@ public class NoFPSTargets : MonoBehaviour
         {
             lCurrentIndex = mPossibleTargetIds[i];
 
-            if (mTargets[lCurrentIndex].isActive &&
+            if (!inTargets.Contains(mTargets[lCurrentIndex]) &&
+                mTargets[lCurrentIndex].isActive &&
                 mTargets[lCurrentIndex].mTeamId != inIgnoreTeamId &&
                 Vector3.Angle(inAimDir, Vector3.Normalize(mTargets[lCurrentIndex].transform.position - inPos)) < inConeOfVisionAngle)
             {

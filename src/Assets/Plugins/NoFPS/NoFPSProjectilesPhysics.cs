@@ -35,6 +35,8 @@ public class NoFPSProjectilesPhysics : MonoBehaviour
         public Vector3 mDir;
     }
 
+    static readonly Comparer<RaycastHit> sHitDistanceComparer = Comparer<RaycastHit>.Create((inA, inB) => inA.distance.CompareTo(inB.distance));
+
     int mCollisionMask;
     int mGroundLayer;
 
@@ -118,7 +120,9 @@ public class NoFPSProjectilesPhysics : MonoBehaviour
                 {
                     lProjectile.mIsCollided = true;
 
-                    for (lIterator=0; lIterator<lHitCount; lIterator++)
+                    // nearest first, and nothing behind the point where the projectile stops
+                    Array.Sort(mHits, 0, lHitCount, sHitDistanceComparer);
+                    for (lIterator=0; lIterator<lHitCount && lIsOk; lIterator++)
                     {
                         lHitbox = mHits[lIterator].collider.transform.root.GetComponent<NoFPSProjectileHitbox>();
                         if (lHitbox == null &&

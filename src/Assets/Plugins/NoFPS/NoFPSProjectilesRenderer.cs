@@ -8,7 +8,7 @@ public class NoFPSProjectilesRenderer : MonoBehaviour
 
     void Awake()
     {
-        mLayer = LayerMask.GetMask("Default");
+        mLayer = LayerMask.NameToLayer("Default");
         mProjectiles = GetComponent<NoFPSProjectiles>();
     }
 
