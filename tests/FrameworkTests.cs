@@ -441,6 +441,11 @@ public class UtilityTests : FrameworkWorld
 
         Vector3 dis = new Vector3(1f, 2f, 0f);
         Assert.Equal(new[] { false, true, false, false }, System.Array.ConvertAll(new[] { 0f, 0.3f, 1f, 5f }, e => NoUtil.GetShakeOffset(1f, e, dis) != Vector3.zero));
+
+        var texture = new Color[6]; // 3 wide, 2 high
+        var stamp = new[] { Color.red, default(Color), Color.green, default(Color) }; // 2 by 2, its right column past the texture's edge
+        NoUtil.StampTextureColors(ref texture, 3, 2, ref stamp, 2, 2, 2, 0);
+        Assert.Equal(new[] { Color.red, Color.green }, new[] { texture[2], texture[5] });
     }
 
     [Fact]
@@ -448,6 +453,8 @@ public class UtilityTests : FrameworkWorld
     {
         NoUtilTime t = NoUtilTime.GetTime(3723.456f);
         Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, new[] { t.mHours, t.mMinutes, t.mSeconds, t.mTenths, t.mHundreths, t.mThousanths });
+        t = NoUtilTime.GetTime(1.3f);
+        Assert.Equal(new[] { 0, 0, 1, 3, 0, 0 }, new[] { t.mHours, t.mMinutes, t.mSeconds, t.mTenths, t.mHundreths, t.mThousanths });
         Assert.Equal(3723.456f, NoUtilTime.GetFloat(new NoUtilTime(1, 2, 3, 4, 5, 6)), 2);
 
         Assert.Contains("hp  |  3  |  True", Captured(() => NoDebug.Log("hp", 3, true)));

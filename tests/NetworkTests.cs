@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -73,11 +74,18 @@ public class NetworkConnectTests : NetWorld
     public void ServerStartsAndClientConnectsOnLoopback()
     {
         int port = FreePort();
-        bool started = false, connected = false;
+        int starts = 0;
+        bool connected = false;
         NoNetwork net = Node(true, port, () => connected = true);
-        net.HandleServerStarted += () => started = true;
+        net.HandleServerStarted += () => starts++;
+        var busy = new TcpListener(IPAddress.Loopback, port);
+        busy.Start();
+        net.FireStartServer("Squad", "Test", 4, port); // the port is in use: no server
+        busy.Stop();
+        Assert.Equal(0, starts);
         net.FireStartServer("Squad", "Test", 4, port);
-        Assert.True(started);
+        net.FireStartServer("Squad", "Test", 4, port); // asked again before it reports itself initialized
+        Assert.Equal(1, starts);
         net.FireStartClient("Squad");
         Assert.True(WaitFor(() => connected));
         Assert.False(net.GetComponent<FailProbe>().mFailed);
@@ -175,7 +183,10 @@ public class NetworkDataTests : NetWorld
             NoStatFloat speed = Stat<NoStatFloat>("speed", s => s.mKey = "speed");
             NoStatString title = Stat<NoStatString>("title", s => s.mKey = "title");
             NoStatBool vip = Stat<NoStatBool>("vip", s => s.mKey = "vip");
-            Assert.True(WaitFor(() => vip.value));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a comma marks the decimals here, the data has a point
+            try { Assert.True(WaitFor(() => vip.value)); }
+            finally { CultureInfo.CurrentCulture = culture; }
             Assert.Equal(new[] { "GET http://games.example/stats.xml HTTP/1.1" }, web.requests);
             Assert.Equal(7, coins.value);
             Assert.Equal(3, lives.value);

@@ -54,7 +54,7 @@ public class NoSound : MonoBehaviour {
         }
         mAudioSourceIndexes = new Dictionary<string, int>();
         for (int i = 0; i < mAudioSources.Count; i++) {
-            mAudioSourceIndexes.Add(mAudioSources[i].name, i);
+            mAudioSourceIndexes[mAudioSources[i].name] = i;
         }
 		mTransforms = new Transform[mAudioSources.Count];
 		for (int i=0; i<mAudioSources.Count; i++) {
@@ -72,7 +72,7 @@ public class NoSound : MonoBehaviour {
 	
     public void AddAudioSource(AudioSource inSource) {
         mAudioSources.Add(inSource);
-        mAudioSourceIndexes.Add(inSource.name, mAudioSources.Count - 1);
+        mAudioSourceIndexes[inSource.name] = mAudioSources.Count - 1;
         System.Array.Resize(ref mTransforms, mAudioSources.Count);
         mTransforms[mAudioSources.Count - 1] = inSource.transform;
         System.Array.Resize(ref mAudioSourceNames, mAudioSources.Count);
@@ -101,7 +101,7 @@ public class NoSound : MonoBehaviour {
                 RandomSourceDefinition rsd = mRandomSourceDefinitions[j];
                 mRandomSourceIndexes.Clear();
                 for (int k = 0; k < rsd.mAudioSourceNames.Length; k++) {
-                    if ((k != rsd.mLastIndex) && (!mAudioSources[mAudioSourceIndexes[rsd.mAudioSourceNames[k]]].isPlaying)) {
+                    if ((k != rsd.mLastIndex) && mAudioSourceIndexes.ContainsKey(rsd.mAudioSourceNames[k]) && (!mAudioSources[mAudioSourceIndexes[rsd.mAudioSourceNames[k]]].isPlaying)) {
                         mRandomSourceIndexes.Add(k);
                     }
                 }
@@ -241,6 +241,9 @@ public class NoSound : MonoBehaviour {
 
     // Method to stop the playing AudioSource.
     public void Stop(string inAudioSourceName) {
+        if (!this.mAudioSourceIndexes.ContainsKey(inAudioSourceName)) {
+            return;
+        }
         int i = this.mAudioSourceIndexes[inAudioSourceName];
         AudioSource aSource = this.mAudioSources[i];
 
@@ -251,6 +254,9 @@ public class NoSound : MonoBehaviour {
 
     // Method to set audio pitch.
     public void Pitch(string inAudioSourceName, float inPitch) {
+        if (!this.mAudioSourceIndexes.ContainsKey(inAudioSourceName)) {
+            return;
+        }
         int i = this.mAudioSourceIndexes[inAudioSourceName];
         AudioSource aSource = this.mAudioSources[i];
         aSource.pitch = inPitch;

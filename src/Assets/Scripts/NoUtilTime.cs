@@ -39,6 +39,7 @@ public class NoUtilTime
                                             0, 		// tenths
                                             0, 		// hundreths
                                             0 ); 	// thousanths
+        inSeconds				   += 0.0005f; // to the nearest thousandth, so a float just below a digit keeps it
         t.mHours          = (int)(inSeconds/3600);
         inSeconds				   -= t.mHours*3600;
         t.mMinutes          = (int)(inSeconds/60);
@@ -50,7 +51,7 @@ public class NoUtilTime
         t.mHundreths	= (int)(inSeconds/0.01f);
         inSeconds				   -= t.mHundreths*0.01f;
         t.mThousanths	= (int)(inSeconds/0.001f);
-        inSeconds				   -= t.mHundreths*0.001f;
+        inSeconds				   -= t.mThousanths*0.001f;
         return t;
     }
 

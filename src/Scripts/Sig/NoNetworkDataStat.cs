@@ -33,7 +33,7 @@ public class NoNetworkDataStat : MonoBehaviour
 			}
 		}else if(mFloatStat != null){
 			if(NoFileXML.IsTagInXML(mTag, inXML)){
-				mFloatStat.SetStat(float.Parse(NoFileXML.GetXmlNodeString(mTag, inXML)), true);
+				mFloatStat.SetStat(float.Parse(NoFileXML.GetXmlNodeString(mTag, inXML), System.Globalization.CultureInfo.InvariantCulture), true);
 			}
 		}else if(mStringStat != null){
 			if(NoFileXML.IsTagInXML(mTag, inXML)){

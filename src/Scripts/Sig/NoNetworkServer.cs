@@ -15,7 +15,8 @@ public class NoNetworkServer : MonoBehaviour
 	
 	void OnStartServer(string inGameType, string inGameName, int inConnections, int inPortNumber){
 		if(mIsServerInitialized){return;}
-		Network.InitializeServer(inConnections, inPortNumber, !Network.HavePublicAddress());
+		if(Network.InitializeServer(inConnections, inPortNumber, !Network.HavePublicAddress()) != NetworkConnectionError.NoError){return;}
+		mIsServerInitialized = true;
 		GetComponent<NoNetwork>().FireServerStarted();
 	}
 	

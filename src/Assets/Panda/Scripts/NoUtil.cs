@@ -322,11 +322,12 @@ public class NoUtil
     public static string GetFloatString(float inFloat, int inDecimalPlaces)
     {
         string origval = inFloat.ToString();
-        if (origval.Contains("."))
+        string point = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+        if (origval.Contains(point))
         {
-            if (origval.IndexOf('.') + inDecimalPlaces < origval.Length)
+            if (origval.IndexOf(point) + inDecimalPlaces < origval.Length)
             {
-                origval = origval.Remove(origval.IndexOf('.') + inDecimalPlaces + 1);
+                origval = origval.Remove(origval.IndexOf(point) + inDecimalPlaces + 1);
             }
         }
         return origval;
@@ -429,7 +430,7 @@ public class NoUtil
     /// <param name="inPlace">In place.</param>
     public static string GetPlaceString(int inPlace)
     {
-        switch (inPlace)
+        switch (inPlace % 100 / 10 == 1 ? 0 : inPlace % 10) // 11th to 13th, but 21st, 22nd, 23rd
         {
             case 1:
                 return inPlace.ToString() + "st";
@@ -836,6 +837,7 @@ public class NoUtil
                                    int inX, int inY)
     {
         int index = 0;
+        int stampStride = inStampWidth; // a stamp row keeps its full width when the stamp is clipped
         if (inX + inStampWidth > inTextureWidth)
         {
             inStampWidth -= (inX + inStampWidth - inTextureWidth);
@@ -851,7 +853,7 @@ public class NoUtil
                 index = (inY + i) * inTextureWidth + inX;
                 for (int j = 0; j < inStampWidth; j++)
                 {
-                    theColor = inStampColors[i * inStampWidth + j];
+                    theColor = inStampColors[i * stampStride + j];
                     inTextureColors[index].r += (theColor.r * theColor.a);
                     inTextureColors[index].g += (theColor.g * theColor.a);
                     inTextureColors[index].b += (theColor.b * theColor.a);

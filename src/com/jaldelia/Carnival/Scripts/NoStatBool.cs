@@ -120,7 +120,7 @@ public class NoStatBool : MonoBehaviour {
 	}
 
     public void Reset() {
-        this.SetStat(this.mInitialBool);
+        this.SetStat(this.mInitialBool, true);
     }
 	
 	public void SetStat(bool inBool) {

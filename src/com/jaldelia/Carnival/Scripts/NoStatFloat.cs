@@ -63,7 +63,7 @@ public class NoStatFloat : MonoBehaviour {
 	}
 
     public void Reset() {
-        this.SetStat(this.mInitialFloat);
+        this.SetStat(this.mInitialFloat, true);
     }
 
     private void Save() {

@@ -140,7 +140,7 @@ public class NoStatInt : MonoBehaviour {
     }
 
     public void Reset() {
-        this.SetStat(this.mInitialInt);
+        this.SetStat(this.mInitialInt, true);
     }
 	
 	public void SetStat(int inInt) {

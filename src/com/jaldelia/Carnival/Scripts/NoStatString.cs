@@ -94,7 +94,7 @@ public class NoStatString : MonoBehaviour {
     }
 
     public void Reset() {
-        this.SetStat(this.mInitialString);
+        this.SetStat(this.mInitialString, true);
     }
 	
 	public void SetStat(string inString) {

@@ -51,6 +51,7 @@ public class NoTween : MonoBehaviour {
     }
 
 	public void AddTween(Type inType, float inTime, OnAction<float> inCallback) {
+		inTime = Mathf.Max(inTime, float.Epsilon); // a zero time ends at the first update, not at 0/0
 
 		for (int i = 0; i < mTweens.Count; ++i) {
 			
@@ -77,7 +78,8 @@ public class NoTween : MonoBehaviour {
 			
 			if (mTweens[i].mCallback == inCallback) {
 				
-				mTweens.RemoveAt(i); // remove the callback
+				mTweens[i].mCallback = delegate {}; // remove the callback; Update drops the tween, so no index shifts under its loop
+				mTweens[i].mT = mTweens[i].mTime;
 				
 				return;
 				

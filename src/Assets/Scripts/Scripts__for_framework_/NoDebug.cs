@@ -183,7 +183,7 @@ public class NoDebug
 
         Gizmos.DrawLine(inPos, inPos + -inDir * inLength);
 
-        Vector3 lofHeadBase = -inDir * inHeadSize;
+        Vector3 lofHeadBase = -inDir;
 
         lofHeadBase = NoUtil.RotateVector(45.0f, lofHeadBase, inUp);
         Gizmos.DrawLine(inPos, inPos + lofHeadBase * inHeadSize);
