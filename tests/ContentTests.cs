@@ -168,6 +168,9 @@ public class SphTests : ContentWorld
         sim.BakeFrame();
         sim.LoadInitialState();
         Assert.Equal(start, Spheres());
+        sim.Init();
+        for (int i = 0; i < 11; i++) sim.AddParticles(); // no more than its 5000 particles
+        Assert.Equal(5000, Spheres().Count);
 
         sim.gameObject.SetActive(false);
         NoSphPlayer player = Scene<NoSphPlayer>("Player", p => p.mDir = "/SaveDir/Bake/");
@@ -236,6 +239,17 @@ public class SplineTests : ContentWorld
         Near(V(1, 1, 5), p.mHandle1.position);
         p.LockHandles();
         Near(V(6, 1, 0), p.mHandle1.position);
+
+        NoSpline turned = Scene<NoSpline>("Turned");
+        NoSplinePoint q = new NoSplinePoint(turned, Vector3.zero, Quaternion.identity, 1f);
+        turned.transform.rotation = Quaternion.Euler(0, 90, 0);
+        turned.transform.localScale = V(2, 2, 2);
+        q.UnlockHandles();
+        q.UpdateMovement();
+        q.mRoot.position = V(1, 0, 0);
+        q.UpdateMovement();
+        Near(V(-1, 0, 0), q.mHandle0.position); // unlocked handles follow the root in the world on a turned, scaled spline
+        Near(V(3, 0, 0), q.mHandle1.position);
     }
 
     [Fact]
@@ -317,6 +331,7 @@ public class PhysicsHelperTests : ContentWorld
     {
         System.Action<GameObject> buoy = go => { go.AddComponent<NoPhysicsBuoyantSphere>(); go.AddComponent<NoPhysicsBuoyantForce>(); };
         Rigidbody under = Body("Under", V(0, -2, 0), buoy), above = Body("Above", V(5, 2, 0), buoy);
+        Rigidbody raft = Body("Raft", V(10, -2, 0), go => { buoy(go); go.GetComponent<Rigidbody>().mass = 300; });
         var reports = new List<(Vector3 pos, Vector3 force, Rigidbody body, float part)>();
         NoPhysicsBuoyantVolume.OnBuoyancyUpdated report = (p, f, b, s) => reports.Add((p, f, b, s));
         Scene<NoPhysicsBuoyantVolume>("Hull", v => { v.mRadius = 1; v.mRigidbody = under; v.mOnBuoyancyUpdated = report; }, V(0, -3, 0));
@@ -327,6 +342,7 @@ public class PhysicsHelperTests : ContentWorld
         Near(V(0, 4f / 3f * Mathf.PI * 1030f * 9.81f, 0), r.force, 1f); // the weight of the water it displaces
         Run(0.2f);
         Assert.True(under.velocity.y > 10f && under.position.y > -1f, under.velocity.ToString());
+        Assert.True(raft.velocity.y > 0f, raft.velocity.ToString()); // 300 kg rises: its sphere displaces 539 kg of water
         Assert.InRange(above.velocity.y, -9.81f * 0.22f - 0.01f, -9.81f * 0.22f + 0.01f); // 11 fixed steps of free fall
     }
 
@@ -361,9 +377,11 @@ public class PhysicsHelperTests : ContentWorld
         Transform control = ((Transform[])Object.FindObjectsOfType(typeof(Transform))).Single(t => t.name == "ArmRig").GetChild(0);
         Assert.Equal("Lower", control.name);
         Same(lower.rotation, control.rotation);
+        Run(kFrame);
+        Same(Quaternion.identity, drive.targetRotation); // the untouched control holds the joint as it started
         control.rotation = Quaternion.Euler(45, 0, 0);
         Run(kFrame);
-        Same(Quaternion.Euler(45, 0, 0), drive.targetRotation);
+        Same(Quaternion.Inverse(Quaternion.Euler(0, 0, 30)) * Quaternion.Euler(45, 0, 0), drive.targetRotation); // in the joint's frame
     }
 
     [Fact]
@@ -469,8 +487,13 @@ public class PhysicsHelperTests : ContentWorld
         child.transform.parent = root.transform;
         child.AddComponent<SphereCollider>().radius = 0.5f;
         child.AddComponent<CapsuleCollider>().height = 4;
-        float sphere = 4f / 3f * Mathf.PI; // radius 0.5 * 2, the product of the root's scale
+        float sphere = 4f / 3f * Mathf.PI; // radius 0.5 * 2, the largest of the root's scale
         Assert.Equal((12f + sphere + sphere + 2f * Mathf.PI) * 2f, NoUtilPhysics.GetVolumeMass(root.transform, 2f), 3);
+        var ball = new GameObject("Ball");
+        ball.transform.localScale = V(2, 2, 2);
+        ball.AddComponent<SphereCollider>().radius = 0.5f;
+        ball.AddComponent<MeshCollider>(); // a unit box, 2 on a side in the world
+        Assert.Equal(sphere + 8f, NoUtilPhysics.GetVolumeMass(ball.transform), 3);
 
         foreach ((ForceMode mode, float change) in new[] { (ForceMode.Force, 0.1f), (ForceMode.Acceleration, 0.2f), (ForceMode.Impulse, 5f), (ForceMode.VelocityChange, 10f) })
         {

@@ -47,8 +47,8 @@ public static class NoUtilPhysics
         if (c is BoxCollider )
             return BoxVolume(Vector3.Scale((c as BoxCollider).size,scale));
         if (c is MeshCollider )
-            return BoxVolume(Vector3.Scale(c.bounds.extents*2f,scale));
-        float   scale_total = scale.x*scale.y*scale.z;
+            return BoxVolume(c.bounds.extents*2f);
+        float   scale_total = Mathf.Max(scale.x,Mathf.Max(scale.y,scale.z));
         if ( c is SphereCollider )
             return SphereVolume((c as SphereCollider).radius*scale_total);
         if ( c is CapsuleCollider )

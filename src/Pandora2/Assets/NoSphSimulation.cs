@@ -88,15 +88,16 @@ public class NoSphSimulation : MonoBehaviour
 	public void AddParticles()
 	{
 		const int particlesToAdd = 500;
+		int particleEnd = Math.Min(mParticleCount + particlesToAdd, kMaxParticleCount);
 
-		for (int i = mParticleCount; i < mParticleCount + particlesToAdd; i++)
+		for (int i = mParticleCount; i < particleEnd; i++)
 		{
 			Particle p = mParticles[i];
 			p.mX = UnityEngine.Random.Range(mLowerLeftBounds.x, mUpperRightBounds.x);
 			p.mY = UnityEngine.Random.Range(mLowerLeftBounds.y, mUpperRightBounds.y);
 			p.mM = 0.1F;
 		}
-		mParticleCount += particlesToAdd;
+		mParticleCount = particleEnd;
 	}
 
 	public void BakeFrame()

@@ -251,10 +251,10 @@ public class NoSphSource:MonoBehaviour
 		if(mParticleCount == kParticleCount)
 			return;
 		
-		int delayDirection = 0;
+		int delayDirection = 1;
 		for (int i =0;i < kEmitterCount;++i)
 		{
-			Emitter e = emitters[i];
+			ref Emitter e = ref emitters[i];
 			if(e.count >= kParticleCount)
 				continue;
 			e.delay -= kDt * delayDirection;

@@ -37,7 +37,7 @@ public class NoPhysicsJoint : MonoBehaviour
         {
             if (mJoint != null)
             {
-                mJoint.targetRotation = value;
+                mJoint.targetRotation = Quaternion.Inverse(mJoint.transform.rotation) * value;
             }
         }
     }

@@ -160,7 +160,10 @@ public class NoPhysicsJointAnimation : MonoBehaviour
 
         string keyValue = string.Empty;
 
-        mKeys = new List<NoJointAnimationKey>();
+        if (mKeys == null)
+        {
+            mKeys = new List<NoJointAnimationKey>();
+        }
 
         for (int k = 0; k < keyCount; k++)
         {

@@ -20,7 +20,14 @@ public class NoPhysicsJointRig : MonoBehaviour
     {
         if (mRigGameObject != null)
         {
-            Destroy(mRigGameObject);
+            if (Application.isPlaying)
+            {
+                Destroy(mRigGameObject);
+            }
+            else
+            {
+                DestroyImmediate(mRigGameObject);
+            }
             RigCheck();
         }
 

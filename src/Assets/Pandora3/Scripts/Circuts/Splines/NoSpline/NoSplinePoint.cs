@@ -115,8 +115,8 @@ public class NoSplinePoint
 
             else
             {
-                mHandle0.position += (mRoot.localPosition - mRootLastLocalPos);
-                mHandle1.position += (mRoot.localPosition - mRootLastLocalPos);
+                mHandle0.localPosition += (mRoot.localPosition - mRootLastLocalPos);
+                mHandle1.localPosition += (mRoot.localPosition - mRootLastLocalPos);
                 mHandle0LastLocalPos = mHandle0.localPosition;
                 mHandle1LastLocalPos = mHandle1.localPosition;
             }

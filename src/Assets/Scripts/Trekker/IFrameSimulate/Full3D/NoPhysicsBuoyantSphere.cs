@@ -66,7 +66,7 @@ public class NoPhysicsBuoyantSphere : MonoBehaviour
         }
 
         volumeSubmerged = Mathf.PI * (depth * depth) * (3f * mRadius - depth) * 0.333333f;
-        buoyancy = volumeSubmerged * -(kWATER_DENSITY)  * (Physics.gravity.y) * Time.fixedDeltaTime;
+        buoyancy = volumeSubmerged * -(kWATER_DENSITY)  * (Physics.gravity.y);
 
         if (isUnderWater)
         {
