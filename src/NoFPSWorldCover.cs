@@ -141,16 +141,16 @@ public class NoFPSWorldCover : MonoBehaviour {
 
         Vector3 point = Vector3.Lerp(p1, p2, 0.5f) + (mWorldNormals[inIndex] * inRadius);
 
-        Vector3 dir = point + (inDangerDir * 1000f);
+        Vector3 dangerPoint = point + (inDangerDir * 1000f);
 
         for (int i = 0; i < mWorldPoints.Length; i++) {
             if (i != inIndex) {
                 if (i == mWorldPoints.Length - 1) {
-                    if (NoUtil.GetIsLinesIntersect(point, dir, mWorldPoints[i], mWorldPoints[0])) {
+                    if (NoUtil.GetIsLinesIntersect(point, dangerPoint, mWorldPoints[i], mWorldPoints[0])) {
                         return true;
                     }
                 } else {
-                    if (NoUtil.GetIsLinesIntersect(point, dir, mWorldPoints[i], mWorldPoints[i + 1])) {
+                    if (NoUtil.GetIsLinesIntersect(point, dangerPoint, mWorldPoints[i], mWorldPoints[i + 1])) {
                         return true;
                     }
                 }

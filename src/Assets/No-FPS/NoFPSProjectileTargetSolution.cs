@@ -54,12 +54,12 @@ public struct NoFPSProjectileTargetSolution
 
 		Vector3 aProjectileDelta = Quaternion.LookRotation(mTargetPos - mProjectileReleasePos) * (aTargetPredictedPos - aProjectilePos);
 
-		float aAngle = aProjectileDelta.z / mProjectileSpeed;
+		float aTimeDiff = aProjectileDelta.z / mProjectileSpeed;
 		float aVel = aTof * mProjectileGravity;
-		float aGravity = aAngle * aVel;
+		float aHeightDiff = aTimeDiff * aVel;
 		
 		mAimPos = aTargetPredictedPos + (aTargetPredictedPos - aProjectilePos);
-		mAimPos.y += aGravity;
+		mAimPos.y += aHeightDiff;
 
 		return true;
 	}
@@ -121,8 +121,8 @@ public struct NoFPSProjectileTargetSolution
 
 	float GetDrop(float inDis)
 	{
-		float mTof = inDis / mProjectileSpeed;
-		return 0.5f * mProjectileGravity * mTof * mTof;
+		float aTof = inDis / mProjectileSpeed;
+		return 0.5f * mProjectileGravity * aTof * aTof;
 	}
 
 	public void SetWeaponInfo(Vector3 inProjectileReleasePos, Quaternion inProjectileReleaseRot, Vector3 inProjectileReleaseVel, float inZeroDis)

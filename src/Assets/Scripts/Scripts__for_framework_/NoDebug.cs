@@ -8,20 +8,20 @@ public class NoDebug
     //// LOG
     public static void Log(params object[] inObjects)
     {
-        string lof = string.Empty;
+        string lofMessage = string.Empty;
 
         for (int i = 0; i < inObjects.Length; i++)
         {
             if (i == (inObjects.Length - 1))
             {
-                lof += inObjects[i].ToString();
+                lofMessage += inObjects[i].ToString();
                 continue;
             }
 
-            lof += inObjects[i].ToString() + "  |  ";
+            lofMessage += inObjects[i].ToString() + "  |  ";
         }
 
-        Debug.Log(lof);
+        Debug.Log(lofMessage);
     }
 
     //// GIZMOS

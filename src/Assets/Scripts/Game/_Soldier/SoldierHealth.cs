@@ -53,9 +53,9 @@ public class SoldierHealth : MonoBehaviour
 			mSoldier.FireDeath();
 			mSoldier.FireProjectileDeath(inInfo);
 			
-			int zero = -1;
-		    mActor.RequestTeamId(ref zero);
-			Game.sInstance.FireSoldierDeath(zero);
+			int teamId = -1;
+		    mActor.RequestTeamId(ref teamId);
+			Game.sInstance.FireSoldierDeath(teamId);
 			
 			GetComponent<NoPoolInstance>().ReturnToPool();
 		}

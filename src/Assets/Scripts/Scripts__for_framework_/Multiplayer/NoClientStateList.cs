@@ -49,21 +49,21 @@ public class NoClientStateList : NetworkBehaviour
 
     protected State GetInactiveState()
     {
-        State lof = null;
+        State state = null;
 
         if (mInactiveStates.Count > 0)
         {
-            lof = mInactiveStates[0];
+            state = mInactiveStates[0];
             mInactiveStates.RemoveAt(0);
         }
 
-        if (lof == null)
+        if (state == null)
         {
-            lof = mActiveStates[0];
+            state = mActiveStates[0];
             mActiveStates.RemoveAt(0);
         }
 
-        return lof;
+        return state;
     }
 
     protected virtual State[] GetCustomInactiveStates()
@@ -73,29 +73,29 @@ public class NoClientStateList : NetworkBehaviour
 
     protected State GetState()
     {
-        State lof = null;
+        State state = null;
 
         if (isClient)
         {
             // Create a new state
-            lof = GetCurrentCustomState();
-            ActivateState(lof, mIdCounter);
+            state = GetCurrentCustomState();
+            ActivateState(state, mIdCounter);
         }
         else
         {
             // Use an old state
             if (mActiveStates.Count > 0)
             {
-                lof = mActiveStates[0];
+                state = mActiveStates[0];
                 mActiveStates.RemoveAt(0);
 
-                mInactiveStates.Add(lof);
+                mInactiveStates.Add(state);
             }
         }
 
         if (isClient)
         {
-            mStateBuffer[mBufferIndex] = lof;
+            mStateBuffer[mBufferIndex] = state;
             mBufferIndex++;
             if (mBufferIndex == mBufferSize)
             {
@@ -106,7 +106,7 @@ public class NoClientStateList : NetworkBehaviour
             mIdCounter++;
         }
 
-        return lof;
+        return state;
     }
 
     protected State GetState(int inId)

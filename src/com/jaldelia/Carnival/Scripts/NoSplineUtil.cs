@@ -194,7 +194,7 @@ public class NoSplineUtil {
 
     public static Quaternion[] GetRotations(Vector3[] inHandlePositions, int inSteps, Quaternion inRot0, Quaternion inRot1, Quaternion inRot2, Quaternion inRot3) {
 
-        Quaternion[] points = new Quaternion[inSteps];
+        Quaternion[] rotations = new Quaternion[inSteps];
         float tInc = 1f / (inSteps - 1);
 
         float t;
@@ -206,11 +206,11 @@ public class NoSplineUtil {
 
             t = i * tInc;
 
-            points[i] = GetRotation(inHandlePositions, t, NoSplineUtil.GetCatmullRom(t, ups[0], ups[1], ups[2], ups[3]).normalized);
+            rotations[i] = GetRotation(inHandlePositions, t, NoSplineUtil.GetCatmullRom(t, ups[0], ups[1], ups[2], ups[3]).normalized);
 
         }
 
-        return points;
+        return rotations;
 
     }
 

@@ -32,7 +32,7 @@ public class NoPhysicsBuoyantSphere : MonoBehaviour
         {
             return;
         }
-        bool isUnderWater = false;
+        bool hasSurfaceInfo = false;
         float buoyancy = 0.0f;
         float depth = 0.0f;
         float height = 0.0f;
@@ -43,7 +43,7 @@ public class NoPhysicsBuoyantSphere : MonoBehaviour
 
         if (HandleSurfaceInfoRequest != null)
         {
-            isUnderWater = true;
+            hasSurfaceInfo = true;
             HandleSurfaceInfoRequest(mTransform.position, ref height, ref normal);
         }
 
@@ -68,7 +68,7 @@ public class NoPhysicsBuoyantSphere : MonoBehaviour
         volumeSubmerged = Mathf.PI * (depth * depth) * (3f * mRadius - depth) * 0.333333f;
         buoyancy = volumeSubmerged * -(kWATER_DENSITY)  * (Physics.gravity.y);
 
-        if (isUnderWater)
+        if (hasSurfaceInfo)
         {
             buoyancyForce = buoyancy * normal;
         }
