@@ -31,7 +31,7 @@ public class NoFPSTarget : MonoBehaviour
 
     public int GetRandomAimId()
     {
-        return UnityEngine.Random.Range(0, mAimTranforms.Length);;
+        return UnityEngine.Random.Range(0, mAimTranforms.Length);
     }
 
     public Vector3 GetRandomAimPos()

@@ -51,7 +51,7 @@ public class SoldierInventory : MonoBehaviour
 	
 	void OnReload()
 	{
-		mActiveMagazine.mRounds = mActiveMagazine.mRounds = 30;
+		mActiveMagazine.mRounds = 30;
 		
 		mActiveWeapon.Reload();
 		mSoldier.FireReloadStarted();

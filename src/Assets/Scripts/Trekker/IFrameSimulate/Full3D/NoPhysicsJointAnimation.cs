@@ -100,7 +100,7 @@ public class NoPhysicsJointAnimation : MonoBehaviour
 
     public void FixedUpdate()
     {
-        if (mIsRecording || mKeys.Count == 0 || mKeys.Count == 0)
+        if (mIsRecording || mKeys.Count == 0)
         {
             return;
         }
