@@ -153,14 +153,9 @@ public class NoClientStateList : NetworkBehaviour
         }
     }
 
-    void UNetVersion()
-    {
-    }
-
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool b = new bool();
-        return b;
+        return false;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)
