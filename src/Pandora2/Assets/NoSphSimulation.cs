@@ -124,7 +124,7 @@ public class NoSphSimulation : MonoBehaviour
         Animation anim = GetComponent<Animation>();
         if (anim != null && (anim.clip != null))
         {
-            anim[anim.clip.name].time += 1f/30f;
+            anim[anim.clip.name].time += 1f/kFrameRate;
             anim.Play();
             anim.Sample();
         }
